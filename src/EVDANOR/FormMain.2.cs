@@ -1,0 +1,824 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Drawing;
+using System.IO.Ports;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Management;
+
+namespace EVDANOR
+{
+    public partial class FormMain : Form
+    {
+        /// <summary>
+        /// CRC校验函数
+        /// </summary>
+        /// <param name="pucFrame">校验的数组</param>
+        /// <param name="usLen">校验的长度</param>
+        /// <returns></returns>
+        public static int CRC16(byte[] pucFrame, int usLen)
+        {
+            // CRC-16 driven by two 256-entry lookup tables: each byte is XORed into the low
+            // register byte to form the table index, and the result is packed as high byte << 8 |
+            // low byte. Both registers start at 0xFF, and only the first usLen bytes of pucFrame
+            // are read, so usLen must not exceed the array length.
+            int i = 0;
+            byte ucCRCHi = 0xFF;
+            byte ucCRCLo = 0xFF;
+            UInt16 iIndex = 0x0000;
+            // A usLen of zero or less skips the loop and returns the initial value 0xFFFF.
+            while (usLen-- > 0)
+            {
+                iIndex = (UInt16)(ucCRCLo ^ pucFrame[i++]);
+                ucCRCLo = (byte)(ucCRCHi ^ aucCRCHi[iIndex]);
+                ucCRCHi = aucCRCLo[iIndex];
+            }
+            return (int)(ucCRCHi << 8 | ucCRCLo);
+        }
+        /// <summary>
+        /// 参数添加，设置界面不对应参数传入参数文件
+        /// </summary>
+        /// <param name="name">添加name</param>
+        /// <param name="prop">添加JProperty类型，name--value形式</param>
+        private void DevParamAdd(string name, JProperty prop)
+        {
+            // A group that does not exist yet is created holding just this property. For an
+            // existing group, the property is added or its value overwritten, so repeated calls
+            // with the same name never produce duplicate keys.
+            if (OldDevParam.GetValue(name) == null)
+            {
+                OldDevParam.Add(name, new JObject(prop));
+            }
+            else
+            {
+                JObject tempJObject = (JObject)OldDevParam[name];
+                tempJObject[prop.Name] = prop.Value;
+            }
+        }
+
+        #region 将界面间隔相同的label设置成点击后触发table隐藏或展示的函数
+        private void labelPoll_Click(object sender, EventArgs e)
+        {
+            // All three click handlers below follow one pattern: the leading "+" or "-" in the
+            // label shows whether its panel is collapsed or expanded, and each click flips both
+            // the text and the panel's visibility together.
+            if (tableLayoutPanelPoll.Visible == true)
+            {
+                labelPoll.Text = @"+ 自定义轮询参数";
+                tableLayoutPanelPoll.Visible = false;
+            }
+            else
+            {
+                labelPoll.Text = @"- 自定义轮询参数";
+                tableLayoutPanelPoll.Visible = true;
+            }
+        }
+
+        private void labelIoAdc_Click(object sender, EventArgs e)
+        {
+            if (tableLayoutPanelIoAdc.Visible == true)
+            {
+                labelIoAdc.Text = @"+ 数字量和模拟量参数";
+                tableLayoutPanelIoAdc.Visible = false;
+            }
+            else
+            {
+                labelIoAdc.Text = @"- 数字量和模拟量参数";
+                tableLayoutPanelIoAdc.Visible = true;
+            }
+        }
+
+        private void labelLoRa_Click(object sender, EventArgs e)
+        {
+            if (tableLayoutPanelLoRa.Visible == true)
+            {
+                labelLoRa.Text = @"+ LoRa参数";
+                tableLayoutPanelLoRa.Visible = false;
+            }
+            else
+            {
+                labelLoRa.Text = @"- LoRa参数";
+                tableLayoutPanelLoRa.Visible = true;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// 进入AT配置模式
+        /// </summary>
+        private void buttonEnterAT_Click(object sender, EventArgs e)
+        {
+            if (!serialPort1.IsOpen)
+            {
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + "\r\n");
+                }
+                richTextBoxRev.AppendText("请先打开串口！\r\n");
+            }
+            else
+            {
+                try
+                {
+                    // ThreadAlive is shared by the enter, exit and read-parameter threads, so only
+                    // one of them can talk to the module at a time. It is set after Start, and the
+                    // worker clears it in its finally block.
+                    if (!ThreadAlive)      //线程不存在时才创建
+                    {
+                        ThreadGetParam = new Thread(EnterCMD);
+                        ThreadGetParam.Start();
+                        ThreadAlive = true;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (checkBoxDisTime.Checked == true)
+                    {
+                        richTextBoxRev.AppendText(DateTime.Now.ToString() + "\r\n");
+                    }
+                    richTextBoxRev.AppendText(ex.ToString() + "\r\n");
+                }
+            }
+        }
+
+        /// <summary>
+        /// 进入AT命令模式
+        /// </summary>
+        private void EnterCMD()
+        {
+            try
+            {
+                // Waiting must be false while "+++" goes out so that the receive timer can still
+                // display bytes. It is then set to true so that ATIsOK, rather than the timer,
+                // consumes and shows the reply.
+                Waiting = false;
+
+                // 进入配置模式
+                serialPortWrite("+++", false);
+                Waiting = true;
+                // Entering command mode is a two-step handshake: the module must answer "+++" with
+                // "a", and then answer "a" with "ok". Each step allows a 500 ms window.
+                if (ATIsOK("a", 500))
+                {
+                    serialPortWrite("a", false);
+                    Waiting = true;
+                    if (ATIsOK("ok", 500))
+                    {
+                        DisStrNormal("已经进入AT模式\r\n");
+                        IsATMode = true;
+                        return;
+                    }
+                }
+                // Reached when either step of the handshake fails or times out. The message asks
+                // the user to try reading parameters directly, since a module already in command
+                // mode will not answer "+++".
+                ErrorStr += " 未能进入配置模式或设备已经在配置模式 \r\n 尝试直接读取参数，如不能读取请检查串口设置信息和设备连线";
+                IsATMode = false;
+            }
+            catch (Exception ex)
+            {
+                ErrorStr += "操作异常：" + ex.ToString();
+            }
+            finally
+            {
+                ThreadAlive = false;
+                // This runs even after the successful return above, so IsATMode always ends up
+                // false once this method finishes.
+                IsATMode = false;
+                if (ErrorStr != "")
+                {
+                    DisStrNormal(ErrorStr + "\r\n");
+                    ErrorStr = "";
+                }
+            }
+        }
+        /// <summary>
+        /// 将接收的字符串与比较的字符串匹配，判断命令响应
+        /// </summary>
+        /// <param name="cmpStr"></param>
+        /// <param name="millisecond"></param>
+        /// <returns></returns>
+        private bool ATIsOK(string cmpStr, int millisecond)
+        {
+            try
+            {
+                //根据发送的命令来确定最大等待的时长，
+                while (millisecond > 0)
+                {
+                    // Polls the raw receive buffer in BaudWeight-sized steps until the budget runs
+                    // out. Because the budget is reduced in whole steps, the real wait rounds up
+                    // to a multiple of BaudWeight. For example, at 9600 baud BaudWeight is 46, so
+                    // a 500 ms budget takes 11 polls, about 506 ms.
+                    Thread.Sleep(BaudWeight);
+                    millisecond -= BaudWeight;
+                    // The whole fixed-size buffer is decoded, including its unused zero bytes, so
+                    // IndexOf matches anywhere in the data received since the last DisRev reset.
+                    ComRecv = Encoding.Default.GetString(array);
+                    if (ComRecv.IndexOf(cmpStr) >= 0)
+                    {
+                        if (Waiting == true)
+                        {
+                            DisRev();       //对接收区进行字符转换并显示
+                            Waiting = false;
+                        }
+                        return true;
+                    }
+                    else if (ComRecv.Contains("CMD_FORMAT"))
+                    {
+                        DisRev();       //对接收区进行字符转换并显示
+                        Waiting = false;
+                        return false;
+                    }
+                    else if (!serialPort1.IsOpen)
+                    {
+                        Waiting = false;
+                        return false;
+                    }
+                }
+                //循环结束后仍未发现，则表明接收的数据中没有该数据
+                DisRev();               //对接收区进行字符转换并显示
+                Waiting = false;
+                return false;
+            }
+            catch (Exception ex)
+            {
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + "\r\n");
+                }
+                richTextBoxRev.AppendText(ex.ToString() + "\r\n");
+                Waiting = false;
+                return false;
+            }
+        }
+        /// <summary>
+        /// 退出AT命令模式
+        /// </summary>
+        private void buttonExitAT_Click(object sender, EventArgs e)
+        {
+            if (!serialPort1.IsOpen)
+            {
+                richTextBoxRev.AppendText("未打开串口\r\n");
+            }
+            else
+            {
+                if (!this.ThreadAlive)      //线程不存在时才创建
+                {
+                    ThreadGoToTrans = new System.Threading.Thread(this.ExitCMD);
+                    ThreadGoToTrans.Start();
+                    this.ThreadAlive = true;
+                }
+            }
+        }
+
+        private void ExitCMD()
+        {
+            try
+            {
+                ErrorStr = "";
+                // The exit command is resent for as long as the module replies with "CMD_FORMAT".
+                // Any other failure stops the loop and records an error. There is no retry cap, so
+                // a module that keeps answering "CMD_FORMAT" keeps this thread running.
+                while (true)
+                {
+                    serialPortWrite(Cmd.ExitCmd, true);
+                    if (ATIsOK(OKRsp, 500) == true)
+                    {
+                        break;
+                    }
+                    else if (ComRecv.Contains("CMD_FORMAT"))
+                    {
+                        DisStrNormal("退出命令模式失败，正在重试退出。\r\n");
+                    }
+                    else
+                    {
+                        ErrorStr = "设置不在配置状态或设备无响应。\r\n";
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorStr += "操作异常：" + ex.ToString();
+            }
+            finally
+            {
+                this.ThreadAlive = false;
+                // An empty ErrorStr means the exit command was acknowledged. ErrorStr is cleared
+                // on entry to this method, so an error left over from an earlier run cannot mask
+                // this result.
+                if (ErrorStr == "")
+                {
+                    if (checkBoxDisTime.Checked == true)
+                    {
+                        richTextBoxRev.AppendText(DateTime.Now.ToString() + "[RX]\r\n");
+                    }
+                    richTextBoxRev.AppendText("已退出命令模式。\r\n");
+                    IsATMode = false;
+                }
+                else
+                {
+                    DisStrNormal(ErrorStr);
+                    ErrorStr = "";
+                }
+            }
+        }
+        /// <summary>
+        /// 获得串口参数，加入到配置文件，点击打开和关闭串口改变串口状态
+        /// </summary>
+        private void buttonOpenSerialPort_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // With no port selected, this returns before any property or setting is touched.
+                if (comboBoxCOM.SelectedItem == null)
+                {
+                    MessageBox.Show("请先选择串口号", "提示");
+                    return;
+                }
+                if (!serialPort1.IsOpen)
+                {
+                    // Each serial setting is applied to the port and also recorded under "system"
+                    // in OldDevParam, so that SaveParam can persist the last-used settings.
+                    JProperty tempJProperty = new JProperty("COM", comboBoxCOM.SelectedItem.ToString());
+
+                    //判断是否选择了串口号
+                    if (comboBoxCOM.SelectedIndex < 0)
+                    {
+                        MessageBox.Show("请先选择和设备连接的串口号！", "提示");
+                        return;
+                    }
+                    serialPort1.PortName = comboBoxCOM.SelectedItem.ToString();
+                    DevParamAdd("system", tempJProperty);
+
+                    serialPort1.BaudRate = Convert.ToInt32(comboBoxBaud.SelectedItem);
+                    tempJProperty = new JProperty("baud", comboBoxBaud.SelectedItem.ToString());
+                    DevParamAdd("system", tempJProperty);
+
+                    if (comboBoxParity.SelectedIndex == 0)
+                    {
+                        serialPort1.Parity = Parity.None;
+                    }
+                    else if (comboBoxParity.SelectedIndex == 1)
+                    {
+                        serialPort1.Parity = Parity.Odd;
+                    }
+                    else if (comboBoxParity.SelectedIndex == 2)
+                    {
+                        serialPort1.Parity = Parity.Even;
+                    }
+                    else if (comboBoxParity.SelectedIndex == 3)
+                    {
+                        serialPort1.Parity = Parity.Mark;
+                    }
+                    else if (comboBoxParity.SelectedIndex == 4)
+                    {
+                        serialPort1.Parity = Parity.Space;
+                    }
+                    // The parity name is upper-cased before storing, for example "NONE" or "EVEN".
+                    // If no parity index matches, the port's current parity is stored instead.
+                    tempJProperty = new JProperty("parity", serialPort1.Parity.ToString().ToUpper());
+                    DevParamAdd("system", tempJProperty);
+
+                    serialPort1.DataBits = Convert.ToInt32(comboBoxDataBits.SelectedItem);
+                    tempJProperty = new JProperty("databits", comboBoxDataBits.SelectedItem.ToString());
+                    DevParamAdd("system", tempJProperty);
+                    if (comboBoxStopBits.SelectedIndex == 0)
+                    {
+                        serialPort1.StopBits = StopBits.One;
+                        tempJProperty = new JProperty("stopbits", "1");
+                        DevParamAdd("system", tempJProperty);
+                    }
+                    else if (comboBoxStopBits.SelectedIndex == 1)
+                    {
+                        serialPort1.StopBits = StopBits.Two;
+                        tempJProperty = new JProperty("stopbits", "2");
+                        DevParamAdd("system", tempJProperty);
+                    }
+                    // The selectors are disabled only after Open succeeds. If Open throws, the
+                    // catch block re-enables them and resets the button text.
+                    serialPort1.Open();
+                    buttonOpenSerialPort.Text = "关闭串口";
+
+                    DisStrNormal(comboBoxCOM.SelectedItem.ToString() + "打开成功！\r\n");
+                    comboBoxCOM.Enabled = false;
+                    comboBoxBaud.Enabled = false;
+                    comboBoxParity.Enabled = false;
+                    comboBoxDataBits.Enabled = false;
+                    comboBoxStopBits.Enabled = false;
+
+                    SaveParam();        //将串口参数保存到本地
+
+                    // Sets the poll step and receive idle timeout from the baud rate: 60000 / baud
+                    // + 40 ms. For example, 9600 baud gives 6 + 40 = 46 ms, and 115200 baud gives
+                    // 0 + 40 = 40 ms, because of integer division.
+                    BaudWeight = (60000 / Convert.ToInt32(comboBoxBaud.SelectedItem)) + 40;
+                }
+                else if (serialPort1.IsOpen)
+                {
+                    serialPort1.Close();
+                    buttonOpenSerialPort.Text = "打开串口";
+                    comboBoxCOM.Enabled = true;
+                    comboBoxBaud.Enabled = true;
+                    comboBoxParity.Enabled = true;
+                    comboBoxDataBits.Enabled = true;
+                    comboBoxStopBits.Enabled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "error: 串口操作失败", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                buttonOpenSerialPort.Text = "打开串口";
+                comboBoxCOM.Enabled = true;
+                comboBoxBaud.Enabled = true;
+                comboBoxParity.Enabled = true;
+                comboBoxDataBits.Enabled = true;
+                comboBoxStopBits.Enabled = true;
+            }
+        }
+
+        private bool serialPortWrite(string text, bool isCmd)
+        {
+            try
+            {
+                // Clears the last decoded reply before sending, so a later "CMD_FORMAT" check only
+                // sees output produced after this write.
+                ComRecv = "";                //清空ATComRecv中的数据
+                if (serialPort1.IsOpen == false)
+                {
+                    richTextBoxRev.AppendText("请先打开串口！\r\n");
+                    return false;
+                }
+                if (isCmd)                                              //如果是AT指令
+                {
+                    // A command is sent as "AT+" + text + CRLF. For example, the text "X" goes out
+                    // as "AT+X\r\n".
+                    string m_strSendData = text.Insert(0, "AT+");       //自动发送（添加AT+）
+                    m_strSendData = m_strSendData + "\r\n";
+                    text = m_strSendData;
+                    Waiting = true;                                  //等待命令响应
+                }
+                if (serialPort1.IsOpen)
+                {
+                    if (Utf8CodingFlag == false)
+                    {
+                        serialPort1.Write(text);
+                    }
+                    else
+                    {
+                        byte[] utf8Bytes = Encoding.UTF8.GetBytes(text);
+                        serialPort1.Write(utf8Bytes, 0, utf8Bytes.Length);
+                    }
+                    // The count uses characters, not encoded bytes, so with UTF-8 enabled any
+                    // non-ASCII text is undercounted.
+                    SendBytes += text.Length;                         //发送的字节数
+                    labelSendNum.Text = "发送：" + SendBytes.ToString();       //发送的字节数
+                    DisStr(text.Trim() + "\r\n", false);
+                }
+                else
+                {
+                    Thread.Sleep(300);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + "\r\n");
+                }
+                richTextBoxRev.AppendText(ex.ToString() + "\r\n");
+                return false;
+            }
+        }
+
+        private void serialPort1_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            try
+            {
+                // Each chunk that arrives pushes the one-shot timer back by BaudWeight, so display
+                // only happens after the line has been idle that long.
+                Timer1.Change(BaudWeight, -1);      //每次收到数据都重新计时
+                SerialPort sp = (SerialPort)sender;
+                bytesToRead = sp.BytesToRead;
+                byte[] tempBytesToRead = new byte[bytesToRead];
+                // Data is accepted only while it still fits in the bytesMaxRecv buffer. Otherwise
+                // the bytes stay in the port and the timer is fired at once so that DisRev empties
+                // the buffer first.
+                if ((bytesToRead + PackBytes) < bytesMaxRecv)   //接收缓冲区尚未满
+                {
+                    sp.Read(tempBytesToRead, 0, bytesToRead);
+                    // Each chunk is copied into the flat array that ATIsOK reads, and also queued
+                    // for display; PackBytes tracks the write offset into the array.
+                    Array.Copy(tempBytesToRead, 0, array, PackBytes, bytesToRead);
+                    RecBytes += bytesToRead;
+                    PackBytes += bytesToRead;
+                    Qrecv.Enqueue(tempBytesToRead);
+                }
+                else            //接收缓冲区已满，立即处理
+                {
+                    Timer1.Change(0, -1);
+                }
+            }
+            catch (Exception ex)
+            {
+                richTextBoxRev.AppendText(ex.Message.ToString() + "\r\n");
+            }
+            finally { }
+        }
+
+        public void CheckStatus(object stateInfo)
+        {
+            // The timer is stopped first so that the callback cannot re-enter while this decision
+            // is being made.
+            Timer1.Change(-1, -1);
+            if (Qrecv.Count == 0)
+            {
+                Timer1.Change(BaudWeight, -1);      //重新计时
+            }
+            else if (Waiting == true)
+            {
+                Timer1.Change(BaudWeight, -1);      //重新计时
+            }
+            else
+            {
+                DisRev();
+                Timer1.Change(BaudWeight, -1);
+            }
+        }
+
+        private void DisRev()
+        {
+            if (checkBoxHex.Checked == true)
+            {
+                // The buffer has twice the capacity, because the last dequeued chunk may start
+                // just below bytesMaxRecv and run past it.
+                byte[] bufferRec = new byte[bytesMaxRecv * 2];
+                int tempPackBytes = 0;
+                while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                {
+                    byte[] array_rcv = Qrecv.Dequeue();
+                    Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
+                    tempPackBytes += array_rcv.Length;
+                }
+
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + " [RX HEX]\r\n");
+                }
+                richTextBoxRev.SelectionColor = Color.Green;
+                string buf = "";
+                // The hex dump runs to PackBytes, which counts the bytes copied into the flat
+                // array, not tempPackBytes.
+                for (int i = 0; i < PackBytes; i++)
+                {
+                    buf += bufferRec[i].ToString("X2") + " "; //窗体显示收到数据
+                }
+                richTextBoxRev.AppendText(buf + "\r\n");
+                richTextBoxRev.SelectionColor = Color.Black;
+            }
+            else
+            {
+                if (Utf8CodingFlag == false)
+                {
+                    byte[] bufferRec = new byte[bytesMaxRecv * 2];
+                    int tempPackBytes = 0;
+                    while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                    {
+                        byte[] array_rcv = Qrecv.Dequeue();
+                        Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
+                        tempPackBytes += array_rcv.Length;
+                    }
+                    string str = Encoding.Default.GetString(bufferRec);
+                    // Trimming and cutting at the first NUL drops the zero-filled tail of the
+                    // oversized buffer.
+                    string tempString = str.Trim().Split('\0')[0];
+                    if (tempString != "")
+                    {
+                        if (!tempString.EndsWith("\r\n"))
+                        {
+                            tempString += "\r\n";
+                        }
+                        DisStr(tempString, true);
+                    }
+                }
+                else
+                {
+                    Encoding gbk = Encoding.GetEncoding("gb2312");
+                    byte[] bufferRec = new byte[bytesMaxRecv * 2];
+                    int tempPackBytes = 0;
+                    while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                    {
+                        byte[] array_rcv = Qrecv.Dequeue();
+                        Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
+                        tempPackBytes += array_rcv.Length;
+                    }
+                    // Incoming bytes are treated as UTF-8 and re-encoded to GB2312 before being
+                    // decoded with the default code page.
+                    byte[] gb_array = Encoding.Convert(Encoding.UTF8, gbk, bufferRec, 0, tempPackBytes);
+
+                    string str = Encoding.Default.GetString(gb_array);
+                    string tempString = str.Trim().Split('\0')[0];
+                    if (tempString != "")
+                    {
+                        if (!tempString.EndsWith("\r\n"))
+                        {
+                            tempString += "\r\n";
+                        }
+                        DisStr(tempString, true);
+                    }
+                }
+            }
+            labelReceiveNum.Text = "接收：" + RecBytes.ToString();
+            // Resetting both the offset and the flat array starts the next reply's match in ATIsOK
+            // from empty.
+            PackBytes = 0;
+            array = new byte[bytesMaxRecv];
+        }
+
+        /// <summary>
+        /// 显示字符串
+        /// </summary>
+        public void DisStr(string strInput, bool StrRx)
+        {
+            Color tempColor = new Color();
+            if (checkBoxDisTime.Checked == true)
+            {
+                if (StrRx)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + " [RX ASCII]\r\n");
+                }
+                else
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + " [TX ASCII]\r\n");
+                }
+            }
+            if (StrRx)
+            {
+                tempColor = Color.Green;
+            }
+            else
+            {
+                tempColor = Color.Blue;
+            }
+            richTextBoxRev.SelectionColor = tempColor;
+            richTextBoxRev.AppendText(strInput);
+            richTextBoxRev.SelectionColor = Color.Black;
+        }
+        /// <summary>
+        /// 显示黑色的字符串
+        /// </summary>
+        public void DisStrNormal(string strInput)
+        {
+            if (checkBoxDisTime.Checked == true)
+            {
+                richTextBoxRev.AppendText(DateTime.Now.ToString() + " [提示]\r\n");
+            }
+            richTextBoxRev.AppendText(strInput);
+        }
+
+        /// <summary>
+        /// 清空接收框
+        /// </summary>
+        private void buttonRecvClear_Click(object sender, EventArgs e)
+        {
+            richTextBoxRev.Clear();
+        }
+
+        /// <summary>
+        /// 发送16进制数
+        /// </summary>
+        private void ButtonSendHexData()
+        {
+            Encoding gbk = Encoding.GetEncoding("GB2312");
+            // Spaces are stripped so that "01 AB" and "01AB" send the same bytes. The odd-length
+            // check runs on the encoded bytes, after stripping.
+            string mstrInput = textBoxSend.Text.Replace(" ", "");
+            byte[] dat_1 = Encoding.Convert(Encoding.UTF8, gbk, Encoding.UTF8.GetBytes(mstrInput));
+            if (dat_1.Length % 2 != 0)                               //如果输入的字符不是偶数对，出现错误
+            {
+                richTextBoxRev.AppendText("请输入偶数位16进制字符！\r\n");
+            }
+            else
+            {
+                for (int i = 0; i < dat_1.Length; i++)               //判断输入的16进制字符中是否包含非法字符，如果包含出现提示
+                {
+                    // Only the ASCII digits 0-9, A-F and a-f are accepted. Any other byte rejects
+                    // the whole input before anything is sent.
+                    if ((dat_1[i] < 0x30 || dat_1[i] > 0x39) &&
+                        (dat_1[i] < 0x41 || dat_1[i] > 0x46) &&
+                        (dat_1[i] < 0x61 || dat_1[i] > 0x66))
+                    {
+                        richTextBoxRev.AppendText("请输入偶数位16进制字符！\r\n");
+                        return;
+                    }
+                }
+                byte[] dat = StringToHex(dat_1, dat_1.Length);       //将16进制字符转化为16进制数值字符
+                serialPort1.Write(dat, 0, dat.Length);               //调用SerialPort类的发送函数
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + " [TX HEX]\r\n");
+                }
+                richTextBoxRev.SelectionColor = Color.Blue;
+                for (int i = 0; i < dat.Length; i++)
+                {
+                    richTextBoxRev.AppendText(dat[i].ToString("X2"));
+                    richTextBoxRev.AppendText(" ");
+                }
+                richTextBoxRev.AppendText("\r\n");
+                richTextBoxRev.SelectionColor = Color.Black;
+                SendBytes += dat.Length;
+                labelSendNum.Text = "发送：" + SendBytes.ToString();  //更新窗体底部串口发送状态栏
+            }
+        }
+        /// <summary>
+        /// 字符串转为16进制数
+        /// </summary>
+        private byte[] StringToHex(byte[] src, int src_len)
+        {
+            int value = 0;
+            // When src is null or its length is odd, the method returns hex with every byte still
+            // zero.
+            byte[] hex = new byte[src_len / 2];                     //设定hex数组
+            if (src == null)                      //首先判定是不是为空，为空的话，返回全零数组
+            {
+                return hex;
+            }
+            if (src_len % 2 != 0)                                   //判定是不是偶数个字符，不是的话返回全零数组
+            {
+                return hex;
+            }
+            for (int i = 0; i < src_len; i++)                      //逐个字符进行转换
+            {
+                value = i / 2;
+                if ((src[i] >= 0x30) && (src[i] <= 0x39))          //如果是0到9的数值
+                {
+                    // Even indexes supply the high nibble, shifted left by 4, and odd indexes the
+                    // low nibble, shifted by 0. For example, "1F" becomes 0x10 + 0x0F = 0x1F.
+                    hex[value] += (byte)((src[i] - 0x30) << (4 * ((i + 1) % 2)));
+                }
+                else if ((src[i] >= 0x41) && (src[i] <= 0x46))     //如果是A到F
+                {
+                    hex[value] += (byte)((src[i] - 0x41 + 10) << (4 * ((i + 1) % 2)));
+                }
+                else if ((src[i] >= 0x61) && (src[i] <= 0x66))     //如果是a到f
+                {
+                    hex[value] += (byte)((src[i] - 0x61 + 10) << (4 * ((i + 1) % 2)));
+                }
+                else
+                {
+                    hex[value] = 0x00;
+                }
+            }
+            return hex;
+        }
+
+        private void buttonGetParam_Click(object sender, EventArgs e)
+        {
+            if (!serialPort1.IsOpen)
+            {
+                if (checkBoxDisTime.Checked == true)
+                {
+                    richTextBoxRev.AppendText(DateTime.Now.ToString() + "[RX]\r\n");
+                }
+                richTextBoxRev.AppendText("请先打开串口！\r\n");
+            }
+            else
+            {
+                try
+                {
+                    if (!ThreadAlive)      //线程不存在时才创建
+                    {
+                        // The tabs are all shown one after another, with pauses, on the UI thread
+                        // before the worker thread starts. Event handlers are disabled so that the
+                        // control updates made while reading do not fire change events. If
+                        // starting the thread fails, the handlers are re-enabled in the catch
+                        // block.
+                        ShowTab1All();
+                        Thread.Sleep(150);
+                        ShowTab2All();
+                        Thread.Sleep(150);
+                        ShowTab3All();
+                        Thread.Sleep(150);
+                        ShowTab4All();
+                        Thread.Sleep(150);
+                        DisabledEnvenHandle();
+                        ThreadGetParam = new Thread(GetParam);
+                        ThreadGetParam.Start();
+                        ThreadAlive = true;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (checkBoxDisTime.Checked == true)
+                    {
+                        richTextBoxRev.AppendText(DateTime.Now.ToString() + "[RX]\r\n");
+                    }
+                    richTextBoxRev.AppendText(ex.ToString() + "\r\n");
+                    EnableEnvenHandle();
+                }
+            }
+        }
+    }
+}
