@@ -100,9 +100,10 @@ namespace EVDANOR
                     RspStr = ComRecv.Split(',');
                     // The baud value is everything after the first ':' in the first comma field.
                     RspStrIndex = RspStr[0].Substring(RspStr[0].IndexOf(':') + 1, (RspStr[0].Length - RspStr[0].IndexOf(':') - 1));
+                    JProperty json;
                     switch (RspStrIndex)
                     {
-                        case "1200": comboBoxDevBaud.SelectedIndex = 0; JProperty json = new JProperty(DevModel.BaudRate, RspStrIndex); DevParamAdd("uart1", json); break;
+                        case "1200": comboBoxDevBaud.SelectedIndex = 0; json = new JProperty(DevModel.BaudRate, RspStrIndex); DevParamAdd("uart1", json); break;
                         case "2400": comboBoxDevBaud.SelectedIndex = 1; json = new JProperty(DevModel.BaudRate, RspStrIndex); DevParamAdd("uart1", json); break;
                         case "4800": comboBoxDevBaud.SelectedIndex = 2; json = new JProperty(DevModel.BaudRate, RspStrIndex); DevParamAdd("uart1", json); break;
                         case "9600": comboBoxDevBaud.SelectedIndex = 3; json = new JProperty(DevModel.BaudRate, RspStrIndex); DevParamAdd("uart1", json); break;

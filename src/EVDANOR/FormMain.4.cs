@@ -471,9 +471,9 @@ namespace EVDANOR
                 }
                 else
                 {
-                    // This error path writes to richTextBoxRev directly from the worker thread,
-                    // while the other workers go through DisStrNormal.
-                    richTextBoxRev.AppendText(ErrorStr + "\r\n");
+                    // This error path writes to richTextBoxRev itself, on the UI thread, while the
+                    // other workers go through DisStrNormal.
+                    Invoke(new Action(() => richTextBoxRev.AppendText(ErrorStr + "\r\n")));
                     ErrorStr = "";
                 }
             }
@@ -994,6 +994,20 @@ namespace EVDANOR
             richTextBoxRev.Clear();
         }
 
+        private void uTF8ToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            uTF8ToolStripMenuItem.Text = "√ UTF8";
+            aNSIGBKToolStripMenuItem.Text = "   ANSI(GBK)";
+            Utf8CodingFlag = true;
+        }
+
+        private void aNSIGBKToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            uTF8ToolStripMenuItem.Text = "   UTF8";
+            aNSIGBKToolStripMenuItem.Text = "√ ANSI(GBK)";
+            Utf8CodingFlag = false;
+        }
+
         private void linkLabelSupport_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             richTextBoxRev.AppendText(DateTime.Now.ToString() + "\r\n");
@@ -1233,6 +1247,53 @@ namespace EVDANOR
                     strrec = Encoding.Default.GetString(str);
                     textBoxRegData.Text = strrec;
                 }
+            }
+        }
+
+        private void checkBoxGpsEn_CheckedChanged(object sender, EventArgs e)
+        {
+            comboBoxGpsFormat.Enabled = checkBoxGpsEn.Checked;
+            comboBoxGpsSendType.Enabled = checkBoxGpsEn.Checked;
+            numericUpDownGpsFre.Enabled = checkBoxGpsEn.Checked;
+        }
+
+        private void checkBoxApn_CheckedChanged(object sender, EventArgs e)
+        {
+            comboBoxApn.Enabled = checkBoxApn.Checked;
+            textBoxApnName.Enabled = checkBoxApn.Checked;
+            textBoxApnUser.Enabled = checkBoxApn.Checked;
+            textBoxApnPassword.Enabled = checkBoxApn.Checked;
+        }
+
+        private void checkBoxPollEn_CheckedChanged(object sender, EventArgs e)
+        {
+            // Walks the poll table rather than the poll arrays, which UI_Init fills after calling this.
+            foreach (Control con in tableLayoutPanelPoll.Controls)
+            {
+                if (con != checkBoxPollEn)
+                {
+                    con.Enabled = checkBoxPollEn.Checked;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 获取控件下所有指定类型的控件；类型须完全相同，数字框和下拉框内部的编辑框不计入
+        /// </summary>
+        private IEnumerable<Control> GetAll(Control control, Type type)
+        {
+            IEnumerable<Control> controls = control.Controls.Cast<Control>();
+            return controls.SelectMany(con => GetAll(con, type)).Concat(controls).Where(con => con.GetType() == type);
+        }
+
+        /// <summary>
+        /// 禁止鼠标滚轮改变下拉框和数字框的值
+        /// </summary>
+        private void controlsDisableMouseWheel()
+        {
+            foreach (Control con in GetAll(this, typeof(ComboBox)).Concat(GetAll(this, typeof(NumericUpDown))))
+            {
+                con.MouseWheel += (sender, e) => ((HandledMouseEventArgs)e).Handled = true;
             }
         }
 

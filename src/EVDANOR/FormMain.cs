@@ -42,6 +42,7 @@ namespace EVDANOR
         private string DevICCID = "";
         public string OKRsp = "\r\nOK\r\n";
 
+        const int bytesMaxRecv = 4096;  //接收缓冲区大小
         int bytesToRead = 0;
         byte[] array = new byte[bytesMaxRecv];
 
