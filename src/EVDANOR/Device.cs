@@ -135,6 +135,7 @@ namespace EVDANOR
         public string Freq = "freq";
         public string Speed = "speed";
         public string Key = "key";
+        public string Retry = "retrans";
 
     }
 }

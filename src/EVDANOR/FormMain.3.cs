@@ -420,7 +420,7 @@ namespace EVDANOR
                 {
                     RspStr = ComRecv.Split(':');
                     RspStrIndex = RspStr[1].Substring(0, RspStr[1].IndexOf(','));
-                    OldDevParam[DevModel.Freq] = RspStrIndex;
+                    OldDevParam[DevModel.Retry] = RspStrIndex;
                     numericUpDownRetryInterval.Value = Convert.ToInt32(RspStrIndex);
                     RspStrIndex = RspStr[1].Split(',')[1];
                     RspStrIndex = RspStrIndex.Substring(0, RspStrIndex.IndexOf('\r'));

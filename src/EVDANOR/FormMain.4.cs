@@ -1293,7 +1293,15 @@ namespace EVDANOR
         {
             foreach (Control con in GetAll(this, typeof(ComboBox)).Concat(GetAll(this, typeof(NumericUpDown))))
             {
-                con.MouseWheel += (sender, e) => ((HandledMouseEventArgs)e).Handled = true;
+                con.MouseWheel += (sender, e) =>
+                {
+                    // Mono raises the event with plain MouseEventArgs.
+                    HandledMouseEventArgs handled = e as HandledMouseEventArgs;
+                    if (handled != null)
+                    {
+                        handled.Handled = true;
+                    }
+                };
             }
         }
 
