@@ -480,13 +480,13 @@ namespace EVDANOR
             {
                 try
                 {
-                    // This allows only one worker at a time. Because the flag is set after Start,
-                    // a second click during that short gap could still start a second thread.
+                    // This allows only one worker at a time. The flag is set before Start: a write
+                    // refused at once clears it before a later line would run, which left it stuck.
                     if (!ThreadAlive)
                     {
                         ThreadSetParam = new Thread(new ThreadStart(SetParam));
-                        ThreadSetParam.Start();
                         ThreadAlive = true;
+                        ThreadSetParam.Start();
                     }
                 }
                 catch (Exception ex)
