@@ -1291,17 +1291,19 @@ namespace EVDANOR
         /// </summary>
         private void controlsDisableMouseWheel()
         {
-            foreach (Control con in GetAll(this, typeof(ComboBox)).Concat(GetAll(this, typeof(NumericUpDown))))
+            Application.AddMessageFilter(new MouseWheelFilter());
+        }
+
+        /// <summary>
+        /// Drops the wheel messages sent to a combo box or a number box, or to the edit box inside
+        /// one, before those controls change their value.
+        /// </summary>
+        private class MouseWheelFilter : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
             {
-                con.MouseWheel += (sender, e) =>
-                {
-                    // Mono raises the event with plain MouseEventArgs.
-                    HandledMouseEventArgs handled = e as HandledMouseEventArgs;
-                    if (handled != null)
-                    {
-                        handled.Handled = true;
-                    }
-                };
+                Control target = Control.FromChildHandle(m.HWnd);
+                return m.Msg == 0x020A && (target is ComboBox || target is NumericUpDown || target?.Parent is ComboBox || target?.Parent is NumericUpDown);
             }
         }
 
