@@ -30,7 +30,6 @@ READ_ONLY = {  # queried only; a set of these is a format error
                         "+HW:V1.0\r\n+ID:%s\r\n" % (opt.model, DEV_ID)),
     "ICCID": lambda: "+ICCID:%s\r\n" % ICCID,
     "CGATT": lambda: "+CGATT:%s\r\n" % ("0" if opt.no_sim else "1"),
-    "CSQ": lambda: "+CSQ:%s\r\n" % ("99" if opt.no_sim else "20"),
 }
 OK, ERR = b"\r\nOK\r\n", b"\r\n+ERROR:CMD_FORMAT\r\n"
 

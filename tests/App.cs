@@ -21,7 +21,6 @@ public sealed class App : IDisposable
     public static readonly string ConfigPath = AppDomain.CurrentDomain.BaseDirectory + "Config.json";
     public readonly FormMain Form;
     Process module;
-    string moduleArgs;
 
     public App()
     {
@@ -45,7 +44,6 @@ public sealed class App : IDisposable
             RedirectStandardOutput = true,
         });
         Assert.StartsWith("ready", module.StandardOutput.ReadLine());
-        moduleArgs = args;
     }
 
     /// <summary>A fresh stand-in module started with these options, and the port open on it.</summary>
