@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -227,10 +228,20 @@ public class JobTests
         app.Click("buttonRecvClear");
         Assert.Equal("", app.Log);
 
-        ToolStripMenuItem ansi = app.Field<ToolStripMenuItem>("aNSIGBKToolStripMenuItem");
-        app.Ui(() => ansi.PerformClick());
+        // The stand-in echoes the bytes of 你好 written to the port: UTF-8 in UTF8 mode, GBK in ANSI(GBK) mode.
+        foreach (var (mode, bytes) in new[] {
+            ("uTF8ToolStripMenuItem", new byte[] { 0xE4, 0xBD, 0xA0, 0xE5, 0xA5, 0xBD }),
+            ("aNSIGBKToolStripMenuItem", new byte[] { 0xC4, 0xE3, 0xBA, 0xC3 }) })
+        {
+            app.Ui(() => app.Field<ToolStripMenuItem>(mode).PerformClick());
+            Assert.StartsWith("√", app.Field<ToolStripMenuItem>(mode).Text);
+            app.Ui(() => app.Field<SerialPort>("serialPort1").Write(bytes, 0, bytes.Length));
+            App.Until(() => app.Log != "", 5000);
+            Thread.Sleep(300);
+            Assert.Equal("你好\n", app.Log);
+            app.ClearLog();
+        }
         Assert.False(app.Field<bool>("Utf8CodingFlag"));
-        Assert.StartsWith("√", ansi.Text);
         app.Ui(() => app.Field<ToolStripMenuItem>("uTF8ToolStripMenuItem").PerformClick());
         Assert.True(app.Field<bool>("Utf8CodingFlag"));
         app.Ui(() => app.Get<CheckBox>("checkBoxDisTime").Checked = true);
