@@ -124,6 +124,8 @@ public sealed class App : IDisposable
     public void Dispose()
     {
         module.Kill();
+        // Killed, the stand-in leaves its link behind, which would show in a later port list.
+        File.Delete(Port);
         Ui(() => Form.Close());
     }
 }
