@@ -106,8 +106,14 @@ public sealed class App : IDisposable
     public Form Modal(string name)
     {
         Form.BeginInvoke(new Action(() => Raise(Get<Control>(name), "OnClick", EventArgs.Empty)));
+        return Shown(f => true);
+    }
+
+    /// <summary>Waits for a dialog that fits, over the window, and returns it.</summary>
+    public Form Shown(Func<Form, bool> fits)
+    {
         Form dialog = null;
-        Until(() => (dialog = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && f.Visible))) != null, 10000);
+        Until(() => (dialog = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && f.Visible && fits(f)))) != null, 10000);
         return dialog;
     }
 

@@ -53,6 +53,7 @@ public class JobTests
     {
         app.Device();
         Assert.Contains("已经进入AT模式", app.Run("buttonEnterAT"));
+        Assert.True(app.Field<bool>("IsATMode"));
     }
 
     [Fact]
@@ -167,6 +168,21 @@ public class JobTests
         App.Until(() => app.Log.Contains("导入参数成功"), 5000);
         Assert.Equal("exported-key", app.Ui(() => app.Get<TextBox>("textBoxKey").Text));
         Assert.Equal("115200", app.Ui(() => app.Get<ComboBox>("comboBoxDevBaud").Text));
+
+        // A malformed file, or no Config.json beside the exe, is reported and the import not marked done.
+        string bad = file + ".bad";
+        File.WriteAllText(bad, "{ not json");
+        string config = File.ReadAllText(App.ConfigPath);
+        File.Delete(App.ConfigPath);
+        foreach (string chosen in new[] { bad, file })
+        {
+            app.SetField("ImportParamSuccess", false);
+            Dialog("buttonLoadParam", chosen);
+            Form box = app.Shown(f => f.Text == "");
+            app.Ui(() => box.Close());
+            Assert.False(app.Field<bool>("ImportParamSuccess"));
+        }
+        File.WriteAllText(App.ConfigPath, config);
     }
 
     /// <summary>Answers the file dialog that a button opens with this file, as a user types it.</summary>
@@ -290,6 +306,14 @@ public class JobTests
         Assert.Equal(string.Concat(id.Select(c => ((int)c).ToString("X2"))), app.Ui(() => app.Get<TextBox>("textBoxHeartData").Text));
         app.Ui(() => app.Get<CheckBox>("checkBoxHeartHex").Checked = false);
         Assert.Equal(id, app.Ui(() => app.Get<TextBox>("textBoxHeartData").Text));
+
+        // Text that is not hex is reported when the box turns back, and left as it is.
+        app.Ui(() => app.Get<CheckBox>("checkBoxHeartHex").Checked = true);
+        app.Ui(() => app.Get<TextBox>("textBoxHeartData").Text = "zz");
+        app.ClearLog();
+        app.Ui(() => app.Get<CheckBox>("checkBoxHeartHex").Checked = false);
+        Assert.Contains("请输入16进制字符", app.Log);
+        Assert.Equal("zz", app.Ui(() => app.Get<TextBox>("textBoxHeartData").Text));
     }
 
     [Fact]
@@ -318,6 +342,10 @@ public class JobTests
         Thread.Sleep(8000);
         Assert.False(exe.HasExited, exe.HasExited ? exe.StandardError.ReadToEnd() : "");
         exe.Kill();
+
+        // Asked again for a library that is loaded, the handler hands back that same copy.
+        var resolve = typeof(FormMain).Assembly.GetType("EVDANOR.DllLoad").GetMethod("CurrentDomain_AssemblyResolve", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        Assert.Same(typeof(JObject).Assembly, resolve.Invoke(null, new object[] { null, new ResolveEventArgs(typeof(JObject).Assembly.FullName) }));
     }
 
     [Fact]

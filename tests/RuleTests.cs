@@ -107,6 +107,14 @@ public class RuleTests
         app.Ui(() => data.Text = "41424");
         app.Ui(() => hex.Checked = false);
         Assert.Equal("AB", app.Ui(() => data.Text));
+
+        // Text that is not hex is reported when the box turns back, and left as it is.
+        app.Ui(() => hex.Checked = true);
+        app.Ui(() => data.Text = "4G");
+        app.ClearLog();
+        app.Ui(() => hex.Checked = false);
+        Assert.Contains("请输入16进制字符", app.Log);
+        Assert.Equal("4G", app.Ui(() => data.Text));
     }
 
     [Fact]

@@ -30,6 +30,11 @@ namespace EVDANOR
             // handle them instead of recursing here.
             if (dllName.EndsWith("_resources")) return null;
 
+            // A library already loaded from the resources is handed back, so that every request
+            // gets the same copy and its types.
+            Assembly loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name.Replace(".", "_") == dllName);
+            if (loaded != null) return loaded;
+
             // The resource base name is built from the namespace of the first type in the entry
             // assembly, so that type's namespace has to equal the one where Properties.Resources
             // lives.

@@ -164,13 +164,13 @@ namespace EVDANOR
                 try
                 {
                     // ThreadAlive is shared by the enter, exit and read-parameter threads, so only
-                    // one of them can talk to the module at a time. It is set after Start, and the
+                    // one of them can talk to the module at a time. It is set before Start, and the
                     // worker clears it in its finally block.
                     if (!ThreadAlive)      //线程不存在时才创建
                     {
                         ThreadGetParam = new Thread(EnterCMD);
-                        ThreadGetParam.Start();
                         ThreadAlive = true;
+                        ThreadGetParam.Start();
                     }
                 }
                 catch (Exception ex)
@@ -225,9 +225,6 @@ namespace EVDANOR
             finally
             {
                 ThreadAlive = false;
-                // This runs even after the successful return above, so IsATMode always ends up
-                // false once this method finishes.
-                IsATMode = false;
                 if (ErrorStr != "")
                 {
                     DisStrNormal(ErrorStr + "\r\n");
@@ -311,8 +308,8 @@ namespace EVDANOR
                 if (!this.ThreadAlive)      //线程不存在时才创建
                 {
                     ThreadGoToTrans = new System.Threading.Thread(this.ExitCMD);
-                    ThreadGoToTrans.Start();
                     this.ThreadAlive = true;
+                    ThreadGoToTrans.Start();
                 }
             }
         }
@@ -322,9 +319,9 @@ namespace EVDANOR
             try
             {
                 ErrorStr = "";
-                // The exit command is resent for as long as the module replies with "CMD_FORMAT".
-                // Any other failure stops the loop and records an error. There is no retry cap, so
-                // a module that keeps answering "CMD_FORMAT" keeps this thread running.
+                // The exit command is resent while the module replies with "CMD_FORMAT", three tries in
+                // all. Any other failure, or the third "CMD_FORMAT", stops the loop and records an error.
+                int tries = 3;
                 while (true)
                 {
                     serialPortWrite(Cmd.ExitCmd, true);
@@ -332,7 +329,7 @@ namespace EVDANOR
                     {
                         break;
                     }
-                    else if (ComRecv.Contains("CMD_FORMAT"))
+                    else if (ComRecv.Contains("CMD_FORMAT") && --tries > 0)
                     {
                         DisStrNormal("退出命令模式失败，正在重试退出。\r\n");
                     }
@@ -554,22 +551,25 @@ namespace EVDANOR
                 SerialPort sp = (SerialPort)sender;
                 bytesToRead = sp.BytesToRead;
                 byte[] tempBytesToRead = new byte[bytesToRead];
-                // Data is accepted only while it still fits in the bytesMaxRecv buffer. Otherwise
-                // the bytes stay in the port and the timer is fired at once so that DisRev empties
-                // the buffer first.
-                if ((bytesToRead + PackBytes) < bytesMaxRecv)   //接收缓冲区尚未满
+                lock (RecvLock)
                 {
-                    sp.Read(tempBytesToRead, 0, bytesToRead);
-                    // Each chunk is copied into the flat array that ATIsOK reads, and also queued
-                    // for display; PackBytes tracks the write offset into the array.
-                    Array.Copy(tempBytesToRead, 0, array, PackBytes, bytesToRead);
-                    RecBytes += bytesToRead;
-                    PackBytes += bytesToRead;
-                    Qrecv.Enqueue(tempBytesToRead);
-                }
-                else            //接收缓冲区已满，立即处理
-                {
-                    Timer1.Change(0, -1);
+                    // Data is accepted only while it still fits in the bytesMaxRecv buffer. Otherwise
+                    // the bytes stay in the port and the timer is fired at once so that DisRev empties
+                    // the buffer first.
+                    if ((bytesToRead + PackBytes) < bytesMaxRecv)   //接收缓冲区尚未满
+                    {
+                        sp.Read(tempBytesToRead, 0, bytesToRead);
+                        // Each chunk is copied into the flat array that ATIsOK reads, and also queued
+                        // for display; PackBytes tracks the write offset into the array.
+                        Array.Copy(tempBytesToRead, 0, array, PackBytes, bytesToRead);
+                        RecBytes += bytesToRead;
+                        PackBytes += bytesToRead;
+                        Qrecv.Enqueue(tempBytesToRead);
+                    }
+                    else            //接收缓冲区已满，立即处理
+                    {
+                        Timer1.Change(0, -1);
+                    }
                 }
             }
             catch (Exception ex)
@@ -615,38 +615,12 @@ namespace EVDANOR
                 richTextBoxRev.Invoke(new Action(DisRev));
                 return;
             }
-            if (checkBoxHex.Checked == true)
+            lock (RecvLock)
             {
-                // The buffer has twice the capacity, because the last dequeued chunk may start
-                // just below bytesMaxRecv and run past it.
-                byte[] bufferRec = new byte[bytesMaxRecv * 2];
-                int tempPackBytes = 0;
-                while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                if (checkBoxHex.Checked == true)
                 {
-                    byte[] array_rcv = Qrecv.Dequeue();
-                    Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
-                    tempPackBytes += array_rcv.Length;
-                }
-
-                if (checkBoxDisTime.Checked == true)
-                {
-                    richTextBoxRev.AppendText(DateTime.Now.ToString() + " [RX HEX]\r\n");
-                }
-                richTextBoxRev.SelectionColor = Color.Green;
-                string buf = "";
-                // The hex dump runs to PackBytes, which counts the bytes copied into the flat
-                // array, not tempPackBytes.
-                for (int i = 0; i < PackBytes; i++)
-                {
-                    buf += bufferRec[i].ToString("X2") + " "; //窗体显示收到数据
-                }
-                richTextBoxRev.AppendText(buf + "\r\n");
-                richTextBoxRev.SelectionColor = Color.Black;
-            }
-            else
-            {
-                if (Utf8CodingFlag == false)
-                {
+                    // The buffer has twice the capacity, because the last dequeued chunk may start
+                    // just below bytesMaxRecv and run past it.
                     byte[] bufferRec = new byte[bytesMaxRecv * 2];
                     int tempPackBytes = 0;
                     while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
@@ -655,51 +629,80 @@ namespace EVDANOR
                         Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
                         tempPackBytes += array_rcv.Length;
                     }
-                    string str = Encoding.Default.GetString(bufferRec);
-                    // Trimming and cutting at the first NUL drops the zero-filled tail of the
-                    // oversized buffer.
-                    string tempString = str.Trim().Split('\0')[0];
-                    if (tempString != "")
+
+                    if (checkBoxDisTime.Checked == true)
                     {
-                        if (!tempString.EndsWith("\r\n"))
-                        {
-                            tempString += "\r\n";
-                        }
-                        DisStr(tempString, true);
+                        richTextBoxRev.AppendText(DateTime.Now.ToString() + " [RX HEX]\r\n");
                     }
+                    richTextBoxRev.SelectionColor = Color.Green;
+                    string buf = "";
+                    // The hex dump runs to PackBytes, which counts the bytes copied into the flat
+                    // array, not tempPackBytes.
+                    for (int i = 0; i < PackBytes; i++)
+                    {
+                        buf += bufferRec[i].ToString("X2") + " "; //窗体显示收到数据
+                    }
+                    richTextBoxRev.AppendText(buf + "\r\n");
+                    richTextBoxRev.SelectionColor = Color.Black;
                 }
                 else
                 {
-                    Encoding gbk = Encoding.GetEncoding("gb2312");
-                    byte[] bufferRec = new byte[bytesMaxRecv * 2];
-                    int tempPackBytes = 0;
-                    while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                    if (Utf8CodingFlag == false)
                     {
-                        byte[] array_rcv = Qrecv.Dequeue();
-                        Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
-                        tempPackBytes += array_rcv.Length;
-                    }
-                    // Incoming bytes are treated as UTF-8 and re-encoded to GB2312 before being
-                    // decoded with the default code page.
-                    byte[] gb_array = Encoding.Convert(Encoding.UTF8, gbk, bufferRec, 0, tempPackBytes);
-
-                    string str = Encoding.Default.GetString(gb_array);
-                    string tempString = str.Trim().Split('\0')[0];
-                    if (tempString != "")
-                    {
-                        if (!tempString.EndsWith("\r\n"))
+                        byte[] bufferRec = new byte[bytesMaxRecv * 2];
+                        int tempPackBytes = 0;
+                        while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
                         {
-                            tempString += "\r\n";
+                            byte[] array_rcv = Qrecv.Dequeue();
+                            Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
+                            tempPackBytes += array_rcv.Length;
                         }
-                        DisStr(tempString, true);
+                        string str = Encoding.Default.GetString(bufferRec);
+                        // Trimming and cutting at the first NUL drops the zero-filled tail of the
+                        // oversized buffer.
+                        string tempString = str.Trim().Split('\0')[0];
+                        if (tempString != "")
+                        {
+                            if (!tempString.EndsWith("\r\n"))
+                            {
+                                tempString += "\r\n";
+                            }
+                            DisStr(tempString, true);
+                        }
+                    }
+                    else
+                    {
+                        Encoding gbk = Encoding.GetEncoding("gb2312");
+                        byte[] bufferRec = new byte[bytesMaxRecv * 2];
+                        int tempPackBytes = 0;
+                        while (Qrecv.Count != 0 && tempPackBytes < bytesMaxRecv)
+                        {
+                            byte[] array_rcv = Qrecv.Dequeue();
+                            Array.Copy(array_rcv, 0, bufferRec, tempPackBytes, array_rcv.Length);
+                            tempPackBytes += array_rcv.Length;
+                        }
+                        // Incoming bytes are treated as UTF-8 and re-encoded to GB2312 before being
+                        // decoded with the default code page.
+                        byte[] gb_array = Encoding.Convert(Encoding.UTF8, gbk, bufferRec, 0, tempPackBytes);
+
+                        string str = Encoding.Default.GetString(gb_array);
+                        string tempString = str.Trim().Split('\0')[0];
+                        if (tempString != "")
+                        {
+                            if (!tempString.EndsWith("\r\n"))
+                            {
+                                tempString += "\r\n";
+                            }
+                            DisStr(tempString, true);
+                        }
                     }
                 }
+                labelReceiveNum.Text = "接收：" + RecBytes.ToString();
+                // Resetting both the offset and the flat array starts the next reply's match in ATIsOK
+                // from empty.
+                PackBytes = 0;
+                array = new byte[bytesMaxRecv];
             }
-            labelReceiveNum.Text = "接收：" + RecBytes.ToString();
-            // Resetting both the offset and the flat array starts the next reply's match in ATIsOK
-            // from empty.
-            PackBytes = 0;
-            array = new byte[bytesMaxRecv];
         }
 
         /// <summary>
@@ -902,8 +905,8 @@ namespace EVDANOR
                         Thread.Sleep(150);
                         DisabledEnvenHandle();
                         ThreadGetParam = new Thread(GetParam);
-                        ThreadGetParam.Start();
                         ThreadAlive = true;
+                        ThreadGetParam.Start();
                     }
                 }
                 catch (Exception ex)

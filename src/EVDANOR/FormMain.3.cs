@@ -122,11 +122,11 @@ namespace EVDANOR
                     RspStrIndex = RspStr[3].Split('\r')[0];
                     switch (RspStrIndex)
                     {
-                        case "NONE": comboBoxDevParity.SelectedIndex = 0; json = new JProperty(DevModel.Parity, RspStr[3]); DevParamAdd("uart1", json); break;
-                        case "ODD": comboBoxDevParity.SelectedIndex = 1; json = new JProperty(DevModel.Parity, RspStr[3]); DevParamAdd("uart1", json); break;
-                        case "EVEN": comboBoxDevParity.SelectedIndex = 2; json = new JProperty(DevModel.Parity, RspStr[3]); DevParamAdd("uart1", json); break;
-                        case "SPACE": comboBoxDevParity.SelectedIndex = 3; json = new JProperty(DevModel.Parity, RspStr[3]); DevParamAdd("uart1", json); break;
-                        default: comboBoxDevParity.SelectedIndex = 0; json = new JProperty(DevModel.Parity, RspStr[3]); DevParamAdd("uart1", json); break;
+                        case "NONE": comboBoxDevParity.SelectedIndex = 0; json = new JProperty(DevModel.Parity, RspStrIndex); DevParamAdd("uart1", json); break;
+                        case "ODD": comboBoxDevParity.SelectedIndex = 1; json = new JProperty(DevModel.Parity, RspStrIndex); DevParamAdd("uart1", json); break;
+                        case "EVEN": comboBoxDevParity.SelectedIndex = 2; json = new JProperty(DevModel.Parity, RspStrIndex); DevParamAdd("uart1", json); break;
+                        case "SPACE": comboBoxDevParity.SelectedIndex = 3; json = new JProperty(DevModel.Parity, RspStrIndex); DevParamAdd("uart1", json); break;
+                        default: comboBoxDevParity.SelectedIndex = 0; json = new JProperty(DevModel.Parity, RspStrIndex); DevParamAdd("uart1", json); break;
                     }
 
                     switch (RspStr[1])

@@ -427,10 +427,8 @@ namespace EVDANOR
                     if (!ThreadAlive)
                     {
                         ThreadReboot = new Thread(Reboot);
-                        ThreadReboot.Start();
-                        // The flag is set after Start, so a very short worker could clear it in
-                        // its finally before this line runs and leave it stuck true.
                         ThreadAlive = true;
+                        ThreadReboot.Start();
                     }
                 }
                 catch (Exception ex)
@@ -496,8 +494,8 @@ namespace EVDANOR
                     if (!ThreadAlive)
                     {
                         ThreadReloadParam = new Thread(Reload_Param);
-                        ThreadReloadParam.Start();
                         ThreadAlive = true;
+                        ThreadReloadParam.Start();
                     }
                 }
             }
@@ -638,8 +636,8 @@ namespace EVDANOR
                 if (!ThreadAlive)
                 {
                     ThreadIccid = new Thread(Iccid_Function);
-                    ThreadIccid.Start();
                     ThreadAlive = true;
+                    ThreadIccid.Start();
                 }
             }
         }
@@ -708,8 +706,8 @@ namespace EVDANOR
                 if (!ThreadAlive)
                 {
                     ThreadCgatt = new Thread(Cgatt_Function);
-                    ThreadCgatt.Start();
                     ThreadAlive = true;
+                    ThreadCgatt.Start();
                 }
             }
         }
@@ -848,84 +846,91 @@ namespace EVDANOR
             {
                 return;
             }
-            //json为指定的json文件：
-            var json = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath));
-
-            //textbox控件
-            IEnumerable<Control> text = GetAll(this, typeof(TextBox));
-            //textbox的name如果和json的key一致会赋值
-            foreach (KeyValuePair<string, string> valuePair in json)
+            try
             {
-                foreach (Control con in text)
+                //json为指定的json文件：
+                var json = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath));
+
+                //textbox控件
+                IEnumerable<Control> text = GetAll(this, typeof(TextBox));
+                //textbox的name如果和json的key一致会赋值
+                foreach (KeyValuePair<string, string> valuePair in json)
                 {
-                    if (con.Name == valuePair.Key)
+                    foreach (Control con in text)
                     {
-                        con.Text = valuePair.Value;
-                    }
-
-                }
-            }
-            //comboBox控件
-            text = GetAll(this, typeof(ComboBox));
-            //comboBox的name如果和json的key一致会赋值
-            foreach (KeyValuePair<string, string> valuePair in json)
-            {
-                foreach (Control con in text)
-                {
-                    if (con.Name == valuePair.Key)
-                    {
-                        // Setting the work-mode combo text may raise SelectedIndexChanged, which
-                        // shows or hides panels while the rest of the import is still running.
-                        con.Text = valuePair.Value;
-                    }
-
-                }
-
-            }
-            //NumericUpDown控件
-            text = GetAll(this, typeof(NumericUpDown));
-            //NumericUpDown的name如果和json的key一致会赋值
-            foreach (KeyValuePair<string, string> valuePair in json)
-            {
-                foreach (Control con in text)
-                {
-                    if (con.Name == valuePair.Key)
-                    {
-                        // A NumericUpDown takes its value from the text, so a non-numeric entry is
-                        // not applied as a number.
-                        con.Text = valuePair.Value;
-                    }
-
-                }
-            }
-
-            //checkBox控件
-            text = GetAll(this, typeof(CheckBox));
-            //checkBox的name如果和json的key一致会赋值
-            foreach (KeyValuePair<string, string> valuePair in json)
-            {
-                foreach (Control con in text)
-                {
-                    if (con.Name == valuePair.Key)
-                    {
-                        // Only the exact string "True" checks a box; anything else, including
-                        // "true", unchecks it. This matches bool.ToString() used on export.
-                        if (valuePair.Value == "True")
+                        if (con.Name == valuePair.Key)
                         {
-                            ((CheckBox)con).Checked = true;
+                            con.Text = valuePair.Value;
                         }
-                        else
+
+                    }
+                }
+                //comboBox控件
+                text = GetAll(this, typeof(ComboBox));
+                //comboBox的name如果和json的key一致会赋值
+                foreach (KeyValuePair<string, string> valuePair in json)
+                {
+                    foreach (Control con in text)
+                    {
+                        if (con.Name == valuePair.Key)
                         {
-                            ((CheckBox)con).Checked = false;
+                            // Setting the work-mode combo text may raise SelectedIndexChanged, which
+                            // shows or hides panels while the rest of the import is still running.
+                            con.Text = valuePair.Value;
+                        }
+
+                    }
+
+                }
+                //NumericUpDown控件
+                text = GetAll(this, typeof(NumericUpDown));
+                //NumericUpDown的name如果和json的key一致会赋值
+                foreach (KeyValuePair<string, string> valuePair in json)
+                {
+                    foreach (Control con in text)
+                    {
+                        if (con.Name == valuePair.Key)
+                        {
+                            // A NumericUpDown takes its value from the text, so a non-numeric entry is
+                            // not applied as a number.
+                            con.Text = valuePair.Value;
+                        }
+
+                    }
+                }
+
+                //checkBox控件
+                text = GetAll(this, typeof(CheckBox));
+                //checkBox的name如果和json的key一致会赋值
+                foreach (KeyValuePair<string, string> valuePair in json)
+                {
+                    foreach (Control con in text)
+                    {
+                        if (con.Name == valuePair.Key)
+                        {
+                            // Only the exact string "True" checks a box; anything else, including
+                            // "true", unchecks it. This matches bool.ToString() used on export.
+                            if (valuePair.Value == "True")
+                            {
+                                ((CheckBox)con).Checked = true;
+                            }
+                            else
+                            {
+                                ((CheckBox)con).Checked = false;
+                            }
                         }
                     }
                 }
+                // Import requires Config.json beside the executable; it is marked successful only once
+                // that is read too.
+                OldDevParam = JObject.Parse(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Config.json"));
+                ImportParamSuccess = true;
+                DisStrNormal("导入参数成功\r\n");
             }
-            ImportParamSuccess = true;
-            // Import requires Config.json beside the executable. If it is missing, this throws
-            // after the controls have already been changed.
-            OldDevParam = JObject.Parse(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Config.json"));
-            DisStrNormal("导入参数成功\r\n");
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }        
 
 
@@ -1200,12 +1205,20 @@ namespace EVDANOR
                 {
                     // Hex back to text takes two characters per byte; an odd trailing character is
                     // dropped by the integer division (e.g. "41424" gives len 2, bytes 0x41 0x42).
-                    // A non-hex pair makes Convert.ToByte throw from this event handler.
                     int len = textBoxHeartData.Text.Trim().Length / 2;
                     byte[] str = new byte[len];
-                    for (int i = 0; i < len * 2; i += 2)
+                    try
                     {
-                        str[i / 2] = Convert.ToByte(textBoxHeartData.Text.Trim().Substring(i, 2), 16);
+                        for (int i = 0; i < len * 2; i += 2)
+                        {
+                            str[i / 2] = Convert.ToByte(textBoxHeartData.Text.Trim().Substring(i, 2), 16);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A non-hex pair leaves the text as it is.
+                        DisStrNormal("请输入16进制字符！\r\n");
+                        return;
                     }
                     strrec = Encoding.Default.GetString(str);
                     textBoxHeartData.Text = strrec;
@@ -1237,12 +1250,21 @@ namespace EVDANOR
                 if (textBoxRegData.Text != "")
                 {
                     // Same two-characters-per-byte rule as the heartbeat box: "41424" decodes only
-                    // "41" and "42", and a non-hex pair throws.
+                    // "41" and "42".
                     int len = textBoxRegData.Text.Trim().Length / 2;
                     byte[] str = new byte[len];
-                    for (int i = 0; i < len * 2; i += 2)
+                    try
                     {
-                        str[i / 2] = Convert.ToByte(textBoxRegData.Text.Trim().Substring(i, 2), 16);
+                        for (int i = 0; i < len * 2; i += 2)
+                        {
+                            str[i / 2] = Convert.ToByte(textBoxRegData.Text.Trim().Substring(i, 2), 16);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A non-hex pair leaves the text as it is.
+                        DisStrNormal("请输入16进制字符！\r\n");
+                        return;
                     }
                     strrec = Encoding.Default.GetString(str);
                     textBoxRegData.Text = strrec;

@@ -55,6 +55,8 @@ namespace EVDANOR
         private TextBox[] PollText = new TextBox[10];
         private CheckBox[] PollCrcCheck = new CheckBox[10];
         private Queue<byte[]> Qrecv = new Queue<byte[]>();
+        // Guards Qrecv, array and PackBytes, which the receive thread fills and DisRev empties.
+        private object RecvLock = new object();
         private IContainer components = null;
 
         private TableLayoutPanel tableLayoutPanelMain;
