@@ -548,11 +548,13 @@ namespace EVDANOR
                 // Each chunk that arrives pushes the one-shot timer back by BaudWeight, so display
                 // only happens after the line has been idle that long.
                 Timer1.Change(BaudWeight, -1);      //每次收到数据都重新计时
-                SerialPort sp = (SerialPort)sender;
-                bytesToRead = sp.BytesToRead;
-                byte[] tempBytesToRead = new byte[bytesToRead];
+                // The count is taken under the lock too: a second reader with a stale count would
+                // block in Read while holding it.
                 lock (RecvLock)
                 {
+                    SerialPort sp = (SerialPort)sender;
+                    bytesToRead = sp.BytesToRead;
+                    byte[] tempBytesToRead = new byte[bytesToRead];
                     // Data is accepted only while it still fits in the bytesMaxRecv buffer. Otherwise
                     // the bytes stay in the port and the timer is fired at once so that DisRev empties
                     // the buffer first.
