@@ -30,8 +30,8 @@ namespace EVDANOR
             // handle them instead of recursing here.
             if (dllName.EndsWith("_resources")) return null;
 
-            // A library already loaded from the resources is handed back, so that every request
-            // gets the same copy and its types.
+            // A library that is already loaded is handed back, so that every request gets the
+            // same copy and the same types.
             Assembly loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name.Replace(".", "_") == dllName);
             if (loaded != null) return loaded;
 

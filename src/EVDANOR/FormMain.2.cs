@@ -548,12 +548,13 @@ namespace EVDANOR
                 // Each chunk that arrives pushes the one-shot timer back by BaudWeight, so display
                 // only happens after the line has been idle that long.
                 Timer1.Change(BaudWeight, -1);      //每次收到数据都重新计时
-                // The count is taken under the lock too: a second reader with a stale count would
-                // block in Read while holding it.
+                // The count is taken under the lock too, and a count of 0 (an earlier reader took the
+                // bytes) reads nothing: Read would otherwise wait for new data while holding the lock.
                 lock (RecvLock)
                 {
                     SerialPort sp = (SerialPort)sender;
                     bytesToRead = sp.BytesToRead;
+                    if (bytesToRead == 0) return;
                     byte[] tempBytesToRead = new byte[bytesToRead];
                     // Data is accepted only while it still fits in the bytesMaxRecv buffer. Otherwise
                     // the bytes stay in the port and the timer is fired at once so that DisRev empties
