@@ -547,7 +547,7 @@ namespace EVDANOR
             {
                 // Each chunk that arrives pushes the one-shot timer back by BaudWeight, so display
                 // only happens after the line has been idle that long.
-                Timer1.Change(BaudWeight, -1);      //每次收到数据都重新计时
+                Timer1.Change(BaudWeight, Timeout.Infinite);      //每次收到数据都重新计时
                 // The count is taken under the lock too, and a count of 0 (an earlier reader took the
                 // bytes) reads nothing: Read would otherwise wait for new data while holding the lock.
                 lock (RecvLock)
@@ -571,7 +571,7 @@ namespace EVDANOR
                     }
                     else            //接收缓冲区已满，立即处理
                     {
-                        Timer1.Change(0, -1);
+                        Timer1.Change(0, Timeout.Infinite);
                     }
                 }
             }
@@ -586,7 +586,7 @@ namespace EVDANOR
         {
             // The timer is stopped first so that the callback cannot re-enter while this decision
             // is being made.
-            Timer1.Change(-1, -1);
+            Timer1.Change(Timeout.Infinite, Timeout.Infinite);
             // Mono never raises DataReceived, so there the timer reads the port itself; the read
             // re-arms the timer.
             if (Type.GetType("Mono.Runtime") != null && serialPort1.IsOpen && serialPort1.BytesToRead > 0 && serialPort1.BytesToRead + PackBytes < bytesMaxRecv)
@@ -596,16 +596,16 @@ namespace EVDANOR
             }
             if (Qrecv.Count == 0)
             {
-                Timer1.Change(BaudWeight, -1);      //重新计时
+                Timer1.Change(BaudWeight, Timeout.Infinite);      //重新计时
             }
             else if (Waiting == true)
             {
-                Timer1.Change(BaudWeight, -1);      //重新计时
+                Timer1.Change(BaudWeight, Timeout.Infinite);      //重新计时
             }
             else
             {
                 DisRev();
-                Timer1.Change(BaudWeight, -1);
+                Timer1.Change(BaudWeight, Timeout.Infinite);
             }
         }
 

@@ -441,14 +441,14 @@ namespace EVDANOR
             // Lets the worker threads write to form controls directly; with the check on, any such
             // access from a non-UI thread throws InvalidOperationException in the debugger.
             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
-            // The timer is created disarmed (due time and period both -1), so CheckStatus cannot
-            // fire before the form and its fields are fully built.
-            Timer1 = new System.Threading.Timer(CheckStatus, null, -1, -1);
+            // The timer is created disarmed (due time and period both Timeout.Infinite), so
+            // CheckStatus cannot fire before the form and its fields are fully built.
+            Timer1 = new System.Threading.Timer(CheckStatus, null, Timeout.Infinite, Timeout.Infinite);
             
-            // Arms the timer as a one-shot: the period of -1 means CheckStatus runs once after
-            // BaudWeight milliseconds, and with BaudWeight still 0 that is immediately. Any repeat
-            // has to come from calling Change again.
-            Timer1.Change(BaudWeight, -1);
+            // Arms the timer as a one-shot: the period of Timeout.Infinite means CheckStatus runs
+            // once after BaudWeight milliseconds, and with BaudWeight still 0 that is immediately.
+            // Any repeat has to come from calling Change again.
+            Timer1.Change(BaudWeight, Timeout.Infinite);
             // Collapses the main split area at startup.
             splitContainerMain.Height = 0;
             // Must stay after InitializeComponent, because UI_Init reads and sets controls that
