@@ -253,7 +253,7 @@ namespace EVDANOR
                     millisecond -= BaudWeight;
                     // The whole fixed-size buffer is decoded, including its unused zero bytes, so
                     // IndexOf matches anywhere in the data received since the last DisRev reset.
-                    ComRecv = Encoding.Default.GetString(array);
+                    ComRecv = Encoding.Default.GetString(recvArray);
                     if (ComRecv.IndexOf(cmpStr) >= 0)
                     {
                         if (Waiting == true)
@@ -564,7 +564,7 @@ namespace EVDANOR
                         sp.Read(tempBytesToRead, 0, bytesToRead);
                         // Each chunk is copied into the flat array that ATIsOK reads, and also queued
                         // for display; PackBytes tracks the write offset into the array.
-                        Array.Copy(tempBytesToRead, 0, array, PackBytes, bytesToRead);
+                        Array.Copy(tempBytesToRead, 0, recvArray, PackBytes, bytesToRead);
                         RecBytes += bytesToRead;
                         PackBytes += bytesToRead;
                         Qrecv.Enqueue(tempBytesToRead);
@@ -704,7 +704,7 @@ namespace EVDANOR
                 // Resetting both the offset and the flat array starts the next reply's match in ATIsOK
                 // from empty.
                 PackBytes = 0;
-                array = new byte[bytesMaxRecv];
+                recvArray = new byte[bytesMaxRecv];
             }
         }
 

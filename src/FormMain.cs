@@ -44,7 +44,7 @@ namespace EVDANOR
 
         const int bytesMaxRecv = 4096;  //接收缓冲区大小
         int bytesToRead = 0;
-        byte[] array = new byte[bytesMaxRecv];
+        byte[] recvArray = new byte[bytesMaxRecv];
 
         private Device DevModel = new Device();
         private JObject OldDevParam = new JObject();
@@ -55,7 +55,7 @@ namespace EVDANOR
         private TextBox[] PollText = new TextBox[10];
         private CheckBox[] PollCrcCheck = new CheckBox[10];
         private Queue<byte[]> Qrecv = new Queue<byte[]>();
-        // Guards Qrecv, array and PackBytes, which the receive thread fills and DisRev empties.
+        // Guards Qrecv, recvArray and PackBytes, which the receive thread fills and DisRev empties.
         private object RecvLock = new object();
         private IContainer components = null;
 
