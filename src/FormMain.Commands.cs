@@ -569,10 +569,9 @@ namespace EVDANOR
                 }
                 else
                 {
-                    string val = "";
                     // The value is taken between the first ':' and the following '\r'. A reply
                     // without ':' or '\r' throws here and is reported by the catch.
-                    val = ComRecv.Split(':')[1];
+                    string val = ComRecv.Split(':')[1];
                     val = val.Substring(0, val.IndexOf('\r'));
                     if (val != "")
                     {

@@ -179,7 +179,7 @@ namespace EVDANOR
                 serialPortWrite(Cmd.DevCache1, true);
                 if (ATIsOK(OKRsp, 1500))
                 {
-                    JProperty json = new JProperty(DevModel.Cache, RspStrIndex);
+                    JProperty json;
                     // Any reply that contains "ON" counts as enabled. Everything else is stored as
                     // "OFF".
                     if (ComRecv.Contains("ON"))
@@ -442,7 +442,7 @@ namespace EVDANOR
             }
             catch (Exception ex)
             {
-                ErrorStr = (ErrorStr + "操作异常：" + ex.Message.ToString());
+                ErrorStr = (ErrorStr + "操作异常：" + ex.Message);
             }
             finally
             {

@@ -76,7 +76,7 @@ namespace EVDANOR
                 ucCRCLo = (byte)(ucCRCHi ^ aucCRCHi[iIndex]);
                 ucCRCHi = aucCRCLo[iIndex];
             }
-            return (int)(ucCRCHi << 8 | ucCRCLo);
+            return ucCRCHi << 8 | ucCRCLo;
         }
         /// <summary>
         /// 参数添加，设置界面不对应参数传入参数文件
@@ -499,9 +499,7 @@ namespace EVDANOR
                 {
                     // A command is sent as "AT+" + text + CRLF. For example, the text "X" goes out
                     // as "AT+X\r\n".
-                    string m_strSendData = text.Insert(0, "AT+");       //自动发送（添加AT+）
-                    m_strSendData = m_strSendData + "\r\n";
-                    text = m_strSendData;
+                    text = "AT+" + text + "\r\n";       //自动发送（添加AT+）
                     Waiting = true;                                  //等待命令响应
                 }
                 if (serialPort1.IsOpen)
@@ -577,9 +575,8 @@ namespace EVDANOR
             }
             catch (Exception ex)
             {
-                Invoke(new Action(() => richTextBoxRev.AppendText(ex.Message.ToString() + "\r\n")));
+                Invoke(new Action(() => richTextBoxRev.AppendText(ex.Message + "\r\n")));
             }
-            finally { }
         }
 
         public void CheckStatus(object stateInfo)
