@@ -778,9 +778,9 @@ namespace EVDANOR
                 }
                 Dictionary<string, string> dict = new Dictionary<string, string>();
                 //textbox控件
-                IEnumerable<Control> text = GetAll(this, typeof(TextBox));
+                IEnumerable<Control> controls = GetAll(this, typeof(TextBox));
                 String jsonStr;
-                foreach (Control con in text)
+                foreach (Control con in controls)
                 {
                     // The free-form send box is not a device setting, so it is left out of the
                     // exported file.
@@ -794,8 +794,8 @@ namespace EVDANOR
 
                 }
                 //comboBox控件
-                text = GetAll(this, typeof(ComboBox));
-                foreach (Control con in text)
+                controls = GetAll(this, typeof(ComboBox));
+                foreach (Control con in controls)
                 {
                     // Serial-port choices are left out of the exported parameters. They are
                     // persisted separately in Config.json under "system".
@@ -806,15 +806,15 @@ namespace EVDANOR
                     dict.Add(con.Name, con.Text);
                 }
                 //NumericUpDown控件
-                text = GetAll(this, typeof(NumericUpDown));
-                foreach (Control con in text)
+                controls = GetAll(this, typeof(NumericUpDown));
+                foreach (Control con in controls)
                 {
                     dict.Add(con.Name, con.Text);
                 }
 
                 //checkBox控件
-                text = GetAll(this, typeof(CheckBox));
-                foreach (Control con in text)
+                controls = GetAll(this, typeof(CheckBox));
+                foreach (Control con in controls)
                 {
                     dict.Add(con.Name, ((CheckBox)con).Checked.ToString());
                 }
@@ -851,11 +851,11 @@ namespace EVDANOR
                 var json = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath));
 
                 //textbox控件
-                IEnumerable<Control> text = GetAll(this, typeof(TextBox));
+                IEnumerable<Control> controls = GetAll(this, typeof(TextBox));
                 //textbox的name如果和json的key一致会赋值
                 foreach (KeyValuePair<string, string> valuePair in json)
                 {
-                    foreach (Control con in text)
+                    foreach (Control con in controls)
                     {
                         if (con.Name == valuePair.Key)
                         {
@@ -865,11 +865,11 @@ namespace EVDANOR
                     }
                 }
                 //comboBox控件
-                text = GetAll(this, typeof(ComboBox));
+                controls = GetAll(this, typeof(ComboBox));
                 //comboBox的name如果和json的key一致会赋值
                 foreach (KeyValuePair<string, string> valuePair in json)
                 {
-                    foreach (Control con in text)
+                    foreach (Control con in controls)
                     {
                         if (con.Name == valuePair.Key)
                         {
@@ -882,11 +882,11 @@ namespace EVDANOR
 
                 }
                 //NumericUpDown控件
-                text = GetAll(this, typeof(NumericUpDown));
+                controls = GetAll(this, typeof(NumericUpDown));
                 //NumericUpDown的name如果和json的key一致会赋值
                 foreach (KeyValuePair<string, string> valuePair in json)
                 {
-                    foreach (Control con in text)
+                    foreach (Control con in controls)
                     {
                         if (con.Name == valuePair.Key)
                         {
@@ -899,11 +899,11 @@ namespace EVDANOR
                 }
 
                 //checkBox控件
-                text = GetAll(this, typeof(CheckBox));
+                controls = GetAll(this, typeof(CheckBox));
                 //checkBox的name如果和json的key一致会赋值
                 foreach (KeyValuePair<string, string> valuePair in json)
                 {
-                    foreach (Control con in text)
+                    foreach (Control con in controls)
                     {
                         if (con.Name == valuePair.Key)
                         {
@@ -1188,10 +1188,10 @@ namespace EVDANOR
                     // uppercase hex digits, e.g. "AB" becomes "4142". Toggling back through the
                     // else branch restores the text only when it round-trips through the same code
                     // page.
-                    byte[] str = Encoding.Default.GetBytes(textBoxHeartData.Text.Trim());
-                    for (int i = 0; i < str.Length; i++)
+                    byte[] bytes = Encoding.Default.GetBytes(textBoxHeartData.Text.Trim());
+                    for (int i = 0; i < bytes.Length; i++)
                     {
-                        strrec += str[i].ToString("X2");
+                        strrec += bytes[i].ToString("X2");
                     }
                     textBoxHeartData.Text = strrec;
 
@@ -1205,12 +1205,12 @@ namespace EVDANOR
                     // Hex back to text takes two characters per byte; an odd trailing character is
                     // dropped by the integer division (e.g. "41424" gives len 2, bytes 0x41 0x42).
                     int len = textBoxHeartData.Text.Trim().Length / 2;
-                    byte[] str = new byte[len];
+                    byte[] bytes = new byte[len];
                     try
                     {
                         for (int i = 0; i < len * 2; i += 2)
                         {
-                            str[i / 2] = Convert.ToByte(textBoxHeartData.Text.Trim().Substring(i, 2), 16);
+                            bytes[i / 2] = Convert.ToByte(textBoxHeartData.Text.Trim().Substring(i, 2), 16);
                         }
                     }
                     catch (Exception)
@@ -1219,7 +1219,7 @@ namespace EVDANOR
                         DisStrNormal("请输入16进制字符！\r\n");
                         return;
                     }
-                    strrec = Encoding.Default.GetString(str);
+                    strrec = Encoding.Default.GetString(bytes);
                     textBoxHeartData.Text = strrec;
                 }
             }
@@ -1234,10 +1234,10 @@ namespace EVDANOR
                 {
                     // Each byte of the trimmed text in Encoding.Default becomes two uppercase hex
                     // digits, e.g. "AB" becomes "4142".
-                    byte[] str = Encoding.Default.GetBytes(textBoxRegData.Text.Trim());
-                    for (int i = 0; i < str.Length; i++)
+                    byte[] bytes = Encoding.Default.GetBytes(textBoxRegData.Text.Trim());
+                    for (int i = 0; i < bytes.Length; i++)
                     {
-                        strrec += str[i].ToString("X2");
+                        strrec += bytes[i].ToString("X2");
                     }
                     textBoxRegData.Text = strrec;
 
@@ -1251,12 +1251,12 @@ namespace EVDANOR
                     // Same two-characters-per-byte rule as the heartbeat box: "41424" decodes only
                     // "41" and "42".
                     int len = textBoxRegData.Text.Trim().Length / 2;
-                    byte[] str = new byte[len];
+                    byte[] bytes = new byte[len];
                     try
                     {
                         for (int i = 0; i < len * 2; i += 2)
                         {
-                            str[i / 2] = Convert.ToByte(textBoxRegData.Text.Trim().Substring(i, 2), 16);
+                            bytes[i / 2] = Convert.ToByte(textBoxRegData.Text.Trim().Substring(i, 2), 16);
                         }
                     }
                     catch (Exception)
@@ -1265,7 +1265,7 @@ namespace EVDANOR
                         DisStrNormal("请输入16进制字符！\r\n");
                         return;
                     }
-                    strrec = Encoding.Default.GetString(str);
+                    strrec = Encoding.Default.GetString(bytes);
                     textBoxRegData.Text = strrec;
                 }
             }
