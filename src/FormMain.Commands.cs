@@ -920,8 +920,8 @@ namespace EVDANOR
                         }
                     }
                 }
-                // Import requires Config.json beside the executable; it is marked successful only once
-                // that is read too.
+                // Import requires Config.json beside the executable; it is marked successful only
+                // once that is read too.
                 OldDevParam = JObject.Parse(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Config.json"));
                 ImportParamSuccess = true;
                 DisStrNormal("导入参数成功\r\n");

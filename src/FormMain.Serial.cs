@@ -319,8 +319,9 @@ namespace EVDANOR
             try
             {
                 ErrorStr = "";
-                // The exit command is resent while the module replies with "CMD_FORMAT", three tries in
-                // all. Any other failure, or the third "CMD_FORMAT", stops the loop and records an error.
+                // The exit command is resent while the module replies with "CMD_FORMAT", three
+                // tries in all. Any other failure, or the third "CMD_FORMAT", stops the loop and
+                // records an error.
                 int tries = 3;
                 while (true)
                 {
@@ -546,8 +547,9 @@ namespace EVDANOR
                 // Each chunk that arrives pushes the one-shot timer back by BaudWeight, so display
                 // only happens after the line has been idle that long.
                 Timer1.Change(BaudWeight, Timeout.Infinite);      //每次收到数据都重新计时
-                // The count is taken under the lock too, and a count of 0 (an earlier reader took the
-                // bytes) reads nothing: Read would otherwise wait for new data while holding the lock.
+                // The count is taken under the lock too, and a count of 0 (an earlier reader took
+                // the bytes) reads nothing: Read would otherwise wait for new data while holding
+                // the lock.
                 lock (RecvLock)
                 {
                     SerialPort sp = (SerialPort)sender;
