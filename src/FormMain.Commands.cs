@@ -1025,11 +1025,23 @@ namespace EVDANOR
 
         private void linkLabelSite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
+            // Mono's shell execute cannot open a URL, so there xdg-open hands it to the browser.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "http://www.vendor-site.example/");
+                return;
+            }
             System.Diagnostics.Process.Start("http://www.vendor-site.example/");
         }
 
         private void linkLabelShop_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
+            // Mono's shell execute cannot open a URL, so there xdg-open hands it to the browser.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "https://shop.vendor-store.example/");
+                return;
+            }
             System.Diagnostics.Process.Start("https://shop.vendor-store.example/");
         }
         #endregion
@@ -1305,6 +1317,24 @@ namespace EVDANOR
         {
             IEnumerable<Control> controls = control.Controls.Cast<Control>();
             return controls.SelectMany(con => GetAll(con, type)).Concat(controls).Where(con => con.GetType() == type);
+        }
+
+        /// <summary>
+        /// Mono leaves a NumericUpDown that rewrote its own text with the same text taking the next
+        /// text change for that rewrite, so Value keeps the old number; "" and back makes it take
+        /// the text it shows.
+        /// </summary>
+        private void NumericUpDownTakeText()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                foreach (Control con in GetAll(this, typeof(NumericUpDown)))
+                {
+                    string text = con.Text;
+                    con.Text = "";
+                    con.Text = text;
+                }
+            }
         }
 
         /// <summary>

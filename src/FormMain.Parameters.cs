@@ -484,6 +484,7 @@ namespace EVDANOR
                     // refused at once clears it before a later line would run, which left it stuck.
                     if (!ThreadAlive)
                     {
+                        NumericUpDownTakeText();
                         ThreadSetParam = new Thread(new ThreadStart(SetParam));
                         ThreadAlive = true;
                         ThreadSetParam.Start();

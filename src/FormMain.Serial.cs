@@ -897,6 +897,7 @@ namespace EVDANOR
                         // control updates made while reading do not fire change events. If
                         // starting the thread fails, the handlers are re-enabled in the catch
                         // block.
+                        NumericUpDownTakeText();
                         ShowTab1All();
                         Thread.Sleep(150);
                         ShowTab2All();

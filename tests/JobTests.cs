@@ -81,6 +81,13 @@ public class JobTests
         Assert.Contains("参数获取成功", app.Run("buttonGetParam"));
         Assert.Equal(4321, app.Ui(() => app.Get<NumericUpDown>("numericUpDownAddr").Value));
         Assert.True(app.Ui(() => app.Get<RadioButton>("radioButtonBroadcast").Checked));
+
+        // A box that rewrote its own text with the same text, as at start or after a read, then
+        // typed into (or imported): the write sends the new number.
+        app.Ui(() => { NumericUpDown ch = app.Get<NumericUpDown>("numericUpDownCh"); ch.Text = ch.Text; _ = ch.Value; ch.Text = "5"; });
+        Assert.Contains("设置并保存参数成功", app.Run("buttonSetParam"));
+        Assert.Contains("参数获取成功", app.Run("buttonGetParam"));
+        Assert.Equal(5, app.Ui(() => app.Get<NumericUpDown>("numericUpDownCh").Value));
     }
 
     [Fact]
@@ -323,13 +330,16 @@ public class JobTests
         app.Ui(() => App.Raise(app.Get<LinkLabel>("linkLabelSupport"), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null)));
         Assert.Contains("技术支持联系方式", app.Log);
 
-        // Mono's shell execute hands no URL to a browser here, so each click ends in Process.Start.
+        // xdg-open hands each URL to the browser that BROWSER names, here a script that records it.
+        string opened = Path.GetTempFileName();
+        File.WriteAllText(opened + ".sh", "echo \"$1\" >> " + opened + "\n");
+        Environment.SetEnvironmentVariable("BROWSER", "sh " + opened + ".sh");
         foreach (string link in new[] { "linkLabelSite", "linkLabelShop" })
         {
-            Exception opened = Record.Exception(() => app.Ui(() => App.Raise(app.Get<LinkLabel>(link), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null))));
-            Assert.Contains(link + "_LinkClicked", opened?.ToString());
-            Assert.Contains("Process.Start", opened.ToString());
+            app.Ui(() => App.Raise(app.Get<LinkLabel>(link), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null)));
         }
+        App.Until(() => File.ReadAllLines(opened).Length == 2, 10000, () => File.ReadAllText(opened));
+        Assert.Equal(new[] { "http://www.vendor-site.example/", "https://shop.vendor-store.example/" }, File.ReadAllLines(opened));
     }
 
     [Fact]
