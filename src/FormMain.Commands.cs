@@ -1320,9 +1320,9 @@ namespace EVDANOR
         }
 
         /// <summary>
-        /// Mono leaves a NumericUpDown that rewrote its own text with the same text taking the next
-        /// text change for that rewrite, so Value keeps the old number; "" and back makes it take
-        /// the text it shows.
+        /// Under Mono, a NumericUpDown that rewrote its own text with the same text ignores the next
+        /// text change, typed or set, and Value keeps the old number; setting the text to "" and
+        /// back makes it take the text it shows.
         /// </summary>
         private void NumericUpDownTakeText()
         {
