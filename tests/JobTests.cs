@@ -339,7 +339,8 @@ public class JobTests
             app.Ui(() => App.Raise(app.Get<LinkLabel>(link), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(null)));
         }
         App.Until(() => File.ReadAllLines(opened).Length == 2, 10000, () => File.ReadAllText(opened));
-        Assert.Equal(new[] { "http://www.vendor-site.example/", "https://shop.vendor-store.example/" }, File.ReadAllLines(opened));
+        // The two xdg-open processes run side by side, so the URLs may arrive in either order.
+        Assert.Equal(new[] { "http://www.vendor-site.example/", "https://shop.vendor-store.example/" }, File.ReadAllLines(opened).OrderBy(url => url));
     }
 
     [Fact]
